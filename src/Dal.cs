@@ -8,12 +8,12 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
     using MelveDex.Engine.Domain.EFT;
     using MelveDex.Engine.Domain.ExternalAccessoryManagement;
     using MelveDex.Engine.Domain.Services;
-    using Verifone.Vim.Api;
-    using Verifone.Vim.Api.Common;
-    using Verifone.Vim.Api.Common.Token;
-    using Verifone.Vim.Api.Configuration;
-    using Verifone.Vim.Api.Parameters;
-    using Verifone.Vim.Api.Results;
+    using global::Verifone.Vim.Api;
+    using global::Verifone.Vim.Api.Common;
+    using global::Verifone.Vim.Api.Common.Token;
+    using global::Verifone.Vim.Api.Configuration;
+    using global::Verifone.Vim.Api.Parameters;
+    using global::Verifone.Vim.Api.Results;
 
     /// <summary>
     /// Every request method hands the same SemaphoreSlim(0, 1) to its listener, starts the VIM call

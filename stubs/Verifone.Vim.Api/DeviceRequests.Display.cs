@@ -1,0 +1,45 @@
+// Stand-in for the VIM library's display requests (Verifone.Vim.Api.DeviceRequests.Display), which cannot
+// be had here.
+using System.Collections.Generic;
+
+namespace Verifone.Vim.Api.DeviceRequests.Display
+{
+    public enum DisplayDeviceType
+    {
+        CASHIER_DISPLAY,
+        CUSTOMER_DISPLAY
+    }
+
+    public enum DisplayFormatType
+    {
+        Text
+    }
+
+    public class DisplayText
+    {
+        public string PlainText { get; internal set; }
+    }
+
+    public class DisplayContent
+    {
+        public DisplayFormatType? Format { get; internal set; }
+        public DisplayText Text { get; internal set; }
+    }
+
+    public class DisplayOutput
+    {
+        public DisplayDeviceType DeviceType { get; internal set; }
+        public DisplayContent Content { get; internal set; }
+
+        internal static DisplayOutput Of(DisplayDeviceType deviceType, string text) => new DisplayOutput
+        {
+            DeviceType = deviceType,
+            Content = new DisplayContent { Format = DisplayFormatType.Text, Text = new DisplayText { PlainText = text } }
+        };
+    }
+
+    public class DisplayRequestData
+    {
+        public List<DisplayOutput> DisplayOutput { get; internal set; }
+    }
+}
