@@ -126,7 +126,7 @@ namespace Verifone.Vim.Api
 
         private async Task<object> Transact(TransactionParameters parameters, string serviceId, ITransactionResultListener listener, CancellationToken abort)
         {
-            if (!this.ecrIds.Contains(parameters.EcrId ?? ""))
+            if (!this.ecrIds.Contains(parameters.EcrId))
             {
                 return Failure(serviceId, FailureErrorType.NOT_LOGGED_IN, "ECR " + parameters.EcrId + " is not logged in");
             }
