@@ -22,26 +22,25 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (words.Length > 0)
     {
-        string transactionId = (++transactionNumber).ToString(CultureInfo.InvariantCulture);
         if (words[0] == "abort")
         {
-            _ = Run(Task.CompletedTask, words, transactionId);
+            _ = Run(Task.CompletedTask, words);
         }
         else
         {
-            queue = Run(queue, words, transactionId);
+            queue = Run(queue, words);
         }
     }
 }
 await queue;
 dal.Cleanup();
 
-async Task Run(Task previous, string[] words, string transactionId)
+async Task Run(Task previous, string[] words)
 {
     await previous;
     try
     {
-        Console.WriteLine(await Call(words, transactionId));
+        Console.WriteLine(await Call(words));
     }
     catch (Exception e)
     {
@@ -49,15 +48,15 @@ async Task Run(Task previous, string[] words, string transactionId)
     }
 }
 
-async Task<object> Call(string[] words, string transactionId)
+async Task<object> Call(string[] words)
 {
     switch (words[0])
     {
         case "login": return await dal.Login("1.0", "Host", "MelveDex", ecrId, ecrId);
         case "logout": return await dal.Logout(ecrId);
-        case "purchase": return await dal.Purchase(Request(transactionId, words[1], words[2], null));
-        case "refund": return await dal.Refund(Request(transactionId, words[1], words[2], words[3]));
-        case "reversal": return await dal.Reversal(Request(transactionId, words[1], null, words[2]));
+        case "purchase": return await dal.Purchase(Request(words[1], words[2], null));
+        case "refund": return await dal.Refund(Request(words[1], words[2], words[3]));
+        case "reversal": return await dal.Reversal(Request(words[1], null, words[2]));
         case "status": return await dal.GetLastTransaction(new VIMRequest { ECRId = ecrId, EFTTransactionId = words.ElementAtOrDefault(1) });
         case "raw": return await dal.GetLastTransactionRaw(ecrId);
         case "admin": return await dal.StartAdminService(ecrId);
@@ -66,10 +65,10 @@ async Task<object> Call(string[] words, string transactionId)
     }
 }
 
-VIMRequest Request(string transactionId, string amount, string currency, string password) => new VIMRequest
+VIMRequest Request(string amount, string currency, string password) => new VIMRequest
 {
     ECRId = ecrId,
-    TransactionId = transactionId,
+    TransactionId = (++transactionNumber).ToString(CultureInfo.InvariantCulture),
     TotalAmount = decimal.Parse(amount, CultureInfo.InvariantCulture),
     CurrencyType = currency == null ? default : Enum.Parse<CurrencyCode>(currency),
     Password = password
