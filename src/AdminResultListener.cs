@@ -20,8 +20,8 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
         private SemaphoreSlim signal;
         public String lastReciept;
         /// <summary>
-        /// Must be called before any result arrives; OnSuccess and OnFailure call Release on this
-        /// field without a null check.
+        /// Must be called before any result arrives; OnSuccess, OnFailure and OnTimeout call Release
+        /// on this field without a null check.
         /// </summary>
         public void SetSemaphoreSlim(SemaphoreSlim signal)
         {
@@ -34,8 +34,8 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             Logger.Log(LoggingLevel.Information, "AdminResultListener.OnSuccess");
 
             ServiceIdentificationType identificationType = result.ServiceIdentification;
-            // Holds the service identification as text, not receipt content; it is only set on
-            // success and keeps its previous value after a failure.
+            // Holds the service identification as text, not receipt content; a failure or timeout
+            // clears it.
             lastReciept = identificationType.ToString();
             signal.Release();
         }
@@ -46,8 +46,9 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
 
             FailureErrorType error = result.Error;
             string additional_reason = result.AdditionalReason;
-            // The error and reason read above are not logged or stored, so the caller only sees
-            // that the wait ended, not why.
+            Logger.Log(LoggingLevel.Error, "Admin Failed Error: " + error.ToString());
+            Logger.Log(LoggingLevel.Error, "Admin Failed, additionalReason: " + additional_reason);
+            lastReciept = null;
             signal.Release();
         }
 
@@ -91,9 +92,8 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             int timoutInSeconds = requestData.TimeoutInSeconds;
             int minLength = requestData.MinLength;
             int maxLength = requestData.MaxLength;
-            // Every input prompt is answered with this fixed code, whatever the input type or the
-            // length limits read above.
-            inputReceiver.InputText("1234");
+            // Every input prompt is answered with the terminal's own default input.
+            inputReceiver.InputText(defaultString);
         }
 
         public void OnInputRequestAborted(InputRequestAbortedData requestData)
@@ -107,12 +107,13 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
         }
 
         /// <summary>
-        /// Timeouts do not release the semaphore here, so a caller waiting on an admin result is
-        /// not woken by this callback.
+        /// A timeout clears lastReciept and releases the waiting caller, as a failure does.
         /// </summary>
         public void OnTimeout(TimeoutReason reason)
         {
             Logger.Log(LoggingLevel.Information, "AdminResultListener.OnTimeout");
+            lastReciept = null;
+            signal.Release();
         }
     }
 }

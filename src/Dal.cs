@@ -349,10 +349,16 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             try
             {
                 // Reversal targets the terminal and transaction ids of the last purchase or refund
-                // run through this class, not anything in the request. It throws
-                // NullReferenceException if none has completed in this process. It does not update
+                // run through this class, not anything in the request. It throws EFTException if
+                // the last one failed or none has completed in this process. It does not update
                 // lastServiceId or lastTransactionResult, so a later status query still refers to
                 // the original transaction.
+                if (lastTransactionResult == null)
+                {
+                    throw new EFTException(
+                        EFTException.EFTErrorCode.Error,
+                        "There is no approved transaction to reverse");
+                }
                 TransactionParameters parameters =
                     new TransactionParameters.ReversalBuilder()
                     .EcrId(request.ECRId)
@@ -562,10 +568,11 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
                     return CurrencyType.NOK;
                 case CurrencyCode.HongKongDollar:
                     return CurrencyType.HKD;
-                // Any currency not listed is sent as SEK without error. For example, an unlisted
-                // store currency with amount 100 is charged as 100 SEK.
+                // Any currency not listed is refused rather than charged in another currency.
                 default:
-                    return CurrencyType.SEK;
+                    throw new EFTException(
+                        EFTException.EFTErrorCode.Error,
+                        "Currency " + currencyCode + " is not supported");
             }
         }
 

@@ -175,6 +175,9 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic.Tests
             await this.Login();
             var zero = await Assert.ThrowsAsync<EFTException>(() => this.dal.Purchase(this.Request(0m)));
             Assert.Contains("Amount 0 is not above 0", zero.Message);
+            await Assert.ThrowsAsync<EFTException>(() => this.dal.Reversal(this.Request(5m, "4321")));
+            var unlisted = await Assert.ThrowsAsync<EFTException>(() => this.dal.Purchase(this.Request(5m, currency: CurrencyCode.SwissFranc)));
+            Assert.Contains("SwissFranc", unlisted.Message);
             var wrongPassword = await Assert.ThrowsAsync<EFTException>(() => this.dal.Refund(this.Request(5m, "0000")));
             Assert.Contains("Wrong merchant password", wrongPassword.Message);
             var unknown = this.Request(0m);

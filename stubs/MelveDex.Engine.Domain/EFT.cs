@@ -68,7 +68,8 @@ namespace MelveDex.Engine.Domain.EFT
         DanishKrone,
         SwedishKrona,
         NorwayKrone,
-        HongKongDollar
+        HongKongDollar,
+        SwissFranc
     }
 
     public class EFTException : Exception
