@@ -492,7 +492,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
         {
             try
             {
-                var transactionStatusParameters = new
+                var adminParameters = new
                     AdminParameters.Builder()
                     .EcrId(ecrId)
                     .ServiceIdentification(
@@ -503,7 +503,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
 
                 // Call the VIM API to start the admin service.
                 this.vimListener.VimApi.StartAdmin(
-                    transactionStatusParameters,
+                    adminParameters,
                     this.adminResultListener);
                 await this.signal.WaitAsync();
 
