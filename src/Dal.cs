@@ -193,7 +193,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             }
         }
 
-        public async Task<bool> Logout(string ercId)
+        public async Task<bool> Logout(string ecrId)
         {
             if (this.vimListener.VimApi == null)
             {
@@ -204,7 +204,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             try
             {
                 LogoutParameters parameters = new LogoutParameters.Builder()
-                    .EcrId(ercId)
+                    .EcrId(ecrId)
                     .Build();
                 this.logoutResultListener.SetSemaphoreSlim(this.signal);
 

@@ -12,7 +12,7 @@ namespace MelveDex.Engine.Domain.EFT
         void Initialize(ConnectionStatusChanged connectionStatusChanged);
         void Cleanup();
         Task<bool> Login(string softwareVersion, string softwareName, string softwareManufacturer, string ecrId, string ecrSerial);
-        Task<bool> Logout(string ercId);
+        Task<bool> Logout(string ecrId);
         Task<TransactionResponse> Purchase(IVIMRequest request);
         Task<TransactionResponse> Refund(IVIMRequest request);
         Task<TransactionResponse> Reversal(IVIMRequest request);
