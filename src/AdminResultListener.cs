@@ -18,7 +18,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
 
     {
         private SemaphoreSlim signal;
-        public String lastReciept;
+        public String lastServiceIdentification;
         /// <summary>
         /// Must be called before any result arrives; OnSuccess, OnFailure and OnTimeout call Release
         /// on this field without a null check.
@@ -34,9 +34,8 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             Logger.Log(LoggingLevel.Information, "AdminResultListener.OnSuccess");
 
             ServiceIdentificationType identificationType = result.ServiceIdentification;
-            // Holds the service identification as text, not receipt content; a failure or timeout
-            // clears it.
-            lastReciept = identificationType.ToString();
+            // Holds the service identification as text; a failure or timeout clears it.
+            lastServiceIdentification = identificationType.ToString();
             signal.Release();
         }
 
@@ -48,7 +47,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             string additional_reason = result.AdditionalReason;
             Logger.Log(LoggingLevel.Error, "Admin Failed Error: " + error.ToString());
             Logger.Log(LoggingLevel.Error, "Admin Failed, additionalReason: " + additional_reason);
-            lastReciept = null;
+            lastServiceIdentification = null;
             signal.Release();
         }
 
@@ -107,12 +106,13 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
         }
 
         /// <summary>
-        /// A timeout clears lastReciept and releases the waiting caller, as a failure does.
+        /// A timeout clears lastServiceIdentification and releases the waiting caller, as a failure
+        /// does.
         /// </summary>
         public void OnTimeout(TimeoutReason reason)
         {
             Logger.Log(LoggingLevel.Information, "AdminResultListener.OnTimeout");
-            lastReciept = null;
+            lastServiceIdentification = null;
             signal.Release();
         }
     }

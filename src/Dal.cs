@@ -507,9 +507,9 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
                     this.adminResultListener);
                 await this.signal.WaitAsync();
 
-                // The receipt text comes from the admin listener after its callback has released
-                // the semaphore.
-                return this.adminResultListener.lastReciept;
+                // The service identification text comes from the admin listener after its callback
+                // has released the semaphore.
+                return this.adminResultListener.lastServiceIdentification;
             }
             catch (Exception e)
             {
