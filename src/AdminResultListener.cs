@@ -57,7 +57,6 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
 
             foreach (DisplayOutput output in requestData.DisplayOutput)
             {
-                DisplayDeviceType displayDevice = output.DeviceType;
                 DisplayContent content = output.Content;
                 DisplayFormatType? format = content.Format;
                 // Format is nullable; outputs with a null or non-text format are skipped without
@@ -77,8 +76,6 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
             // Unlike OnDisplayRequest, this reads a single output and dereferences it and its
             // Content without a null check.
             DisplayOutput output = requestData.DisplayOutput;
-            InputType inputType = requestData.InputType;
-            DisplayDeviceType displayDevice = output.DeviceType;
             DisplayContent content = output.Content;
             DisplayFormatType? format = content.Format;
             if (format == DisplayFormatType.Text)
@@ -86,11 +83,7 @@ namespace MelveDex.Engine.Plugin.Verifone.Nordic
                 String receiptText = content.Text.PlainText;
                 Logger.Log(LoggingLevel.Debug, "ReceiptText: " + receiptText);
             }
-            DisplayDeviceType deviceType = requestData.DeviceType;
             String defaultString = requestData.DefaultInputString;
-            int timoutInSeconds = requestData.TimeoutInSeconds;
-            int minLength = requestData.MinLength;
-            int maxLength = requestData.MaxLength;
             // Every input prompt is answered with the terminal's own default input.
             inputReceiver.InputText(defaultString);
         }

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace Verifone.Vim.Api.DeviceRequests.Display
 {
-    public enum DisplayDeviceType
-    {
-        CASHIER_DISPLAY,
-        CUSTOMER_DISPLAY
-    }
-
     public enum DisplayFormatType
     {
         Text
@@ -28,12 +22,10 @@ namespace Verifone.Vim.Api.DeviceRequests.Display
 
     public class DisplayOutput
     {
-        public DisplayDeviceType DeviceType { get; internal set; }
         public DisplayContent Content { get; internal set; }
 
-        internal static DisplayOutput Of(DisplayDeviceType deviceType, string text) => new DisplayOutput
+        internal static DisplayOutput Of(string text) => new DisplayOutput
         {
-            DeviceType = deviceType,
             Content = new DisplayContent { Format = DisplayFormatType.Text, Text = new DisplayText { PlainText = text } }
         };
     }

@@ -4,20 +4,10 @@ using Verifone.Vim.Api.DeviceRequests.Display;
 
 namespace Verifone.Vim.Api.DeviceRequests.Input
 {
-    public enum InputType
-    {
-        PASSWORD
-    }
-
     public class InputRequestData
     {
         public DisplayOutput DisplayOutput { get; internal set; }
-        public InputType InputType { get; internal set; }
-        public DisplayDeviceType DeviceType { get; internal set; }
         public string DefaultInputString { get; internal set; }
-        public int TimeoutInSeconds { get; internal set; }
-        public int MinLength { get; internal set; }
-        public int MaxLength { get; internal set; }
     }
 
     public class InputRequestAbortedData

@@ -120,7 +120,7 @@ namespace Verifone.Vim.Api
                 listener.OnFailure(new AdminFailureResult { Error = FailureErrorType.NOT_FOUND, AdditionalReason = "No last service" });
                 return;
             }
-            listener.OnDisplayRequest(Display(DisplayDeviceType.CASHIER_DISPLAY, this.lastReceipt));
+            listener.OnDisplayRequest(Display(this.lastReceipt));
             listener.OnSuccess(new AdminResult { ServiceIdentification = parameters.ServiceIdentification });
         }
 
@@ -151,7 +151,7 @@ namespace Verifone.Vim.Api
             }
             CurrencyType currency = original?.Currency ?? parameters.Currency;
             string amount = parameters.Amount.ToString("0.00", CultureInfo.InvariantCulture) + " " + currency;
-            listener.OnDisplayRequest(Display(DisplayDeviceType.CUSTOMER_DISPLAY, parameters.Type + " " + amount));
+            listener.OnDisplayRequest(Display(parameters.Type + " " + amount));
 
             string password = Environment.GetEnvironmentVariable("VIM_TERMINAL_PASSWORD");
             if (parameters.Type != TransactionType.PURCHASE && !string.IsNullOrEmpty(password))
@@ -160,10 +160,7 @@ namespace Verifone.Vim.Api
                 listener.OnInputRequest(
                     new InputRequestData
                     {
-                        DisplayOutput = DisplayOutput.Of(DisplayDeviceType.CASHIER_DISPLAY, "Merchant password"),
-                        InputType = InputType.PASSWORD,
-                        DeviceType = DisplayDeviceType.CASHIER_DISPLAY,
-                        MaxLength = password.Length
+                        DisplayOutput = DisplayOutput.Of("Merchant password")
                     },
                     input);
                 string text;
@@ -182,7 +179,7 @@ namespace Verifone.Vim.Api
                 }
             }
 
-            listener.OnDisplayRequest(Display(DisplayDeviceType.CUSTOMER_DISPLAY, "Present card"));
+            listener.OnDisplayRequest(Display("Present card"));
             string cardMilliseconds = Environment.GetEnvironmentVariable("VIM_TERMINAL_CARD_MS");
             await Task.Delay(int.TryParse(cardMilliseconds, out int milliseconds) ? milliseconds : 1000, abort);
 
@@ -210,8 +207,8 @@ namespace Verifone.Vim.Api
         private static TransactionFailureResult Failure(string serviceId, FailureErrorType error, string reason) =>
             new TransactionFailureResult { ServiceId = serviceId, Error = error, AdditionalReason = reason };
 
-        private static DisplayRequestData Display(DisplayDeviceType deviceType, string text) =>
-            new DisplayRequestData { DisplayOutput = new List<DisplayOutput> { DisplayOutput.Of(deviceType, text) } };
+        private static DisplayRequestData Display(string text) =>
+            new DisplayRequestData { DisplayOutput = new List<DisplayOutput> { DisplayOutput.Of(text) } };
 
         private class InputReceiver : IInputReceiver
         {
